@@ -1,0 +1,45 @@
+using System.Linq;
+using Observer;
+using Observer.Interfaces;
+using UnityEngine;
+using Zenject;
+
+namespace Survival.UIController
+{
+    [RequireComponent(typeof(Animator))]
+    public class AnimatorShow : MonoBehaviour
+    {
+        private Animator _animator;
+        [SerializeField] string[] Uids;
+        [Inject] private ObserverManager _observerManager;
+        
+        private IObserverLite<string> _state;
+        private bool _show;
+        
+        void Start()
+        {
+            _animator = gameObject.GetComponent<Animator>();
+            _state = _observerManager.GetObserver<string>("QuestStartUid");
+            _state.Update += StateOnUpdate;
+        }
+        
+        void StateOnUpdate(string questUid)
+        {
+            if (Uids.Any(f => f == questUid))
+            {
+                _show = true;
+                _animator.SetTrigger("Show");
+            }
+            else
+            {
+                _show = false;   
+            }
+        }   
+        
+        private void OnEnable()
+        {
+            if(_show)
+                _animator.SetTrigger("Show");
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Survival.UIController
+{
+    public class LocationController
+    {
+
+        public LocationController()
+        {
+
+        }
+    }
+}
