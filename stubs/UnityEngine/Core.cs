@@ -13,7 +13,12 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            return GameObject.Loaded.Where(g => g.activeInHierarchy).SelectMany(g => g.Components).OfType<T>().FirstOrDefault();
+            return FindObjectsOfType<T>().FirstOrDefault();
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return GameObject.Loaded.Where(g => g.activeInHierarchy).SelectMany(g => g.Components).OfType<T>().ToArray();
         }
     }
 
@@ -44,23 +49,19 @@ namespace UnityEngine
             return Components.OfType<T>().FirstOrDefault();
         }
 
-        public T AddComponent<T>() where T : Component, new()
-        {
-            foreach (var require in typeof(T).GetCustomAttributes<RequireComponent>())
-            {
-                if (!Components.Any(require.Type.IsInstanceOfType))
-                    Components.Add(Attach((Component)Activator.CreateInstance(require.Type)));
-            }
-            var component = (T)Attach(new T());
-            Components.Add(component);
-            if (activeInHierarchy) component.Wake();
-            return component;
-        }
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        private Component Attach(Component component)
+        public Component AddComponent(Type type)
         {
+            foreach (var require in type.GetCustomAttributes<RequireComponent>())
+            {
+                if (!Components.Any(require.Type.IsInstanceOfType)) AddComponent(require.Type);
+            }
+            var component = (Component)Activator.CreateInstance(type);
             component.gameObject = this;
             component.name = name;
+            Components.Add(component);
+            if (activeInHierarchy) component.Wake();
             return component;
         }
 

@@ -330,7 +330,7 @@ namespace Survival.Windows.Panels
 
         private void OnVideoShow(Result result)
         {
-            if (result != Result.Ok) return;
+            if (result != Result.Success) return;
             if (_recipeIndex >= _player.RecipeTimers.Count) return;
 
             _player.RecipeTimers[_recipeIndex] -= _recipe.SpeedUpTime * TimeSpan.TicksPerSecond;

@@ -155,7 +155,7 @@ namespace Survival.Windows.Panels
             _transitions.PurchaseDone.Fire(buyGoods);
             foreach (var valuable in buyGoods.Reward)
             {
-                if(valuable.Product.Uid.Equals("nuclear_coins"))
+                if(valuable.Product.Uid.Equals("Dublon"))
                 {
                     _dublonSignals.DublonAdd.Fire(valuable.Amount, UID_SPECIAL_OFFER);
                 }
