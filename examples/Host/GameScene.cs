@@ -38,10 +38,11 @@ namespace Host
             new GameObject("Bobber").AddComponent<FishingDrawer>().transform.position = new Vector3(0, 0, 5);
             var quest = Add<AnimatorShow>("QuestStartAnimation");
             Set(quest, "Uids", new[] { "Quest1" });
-            foreach (var type in new[] { typeof(UIHudStatusBar), typeof(UISpecialOfferIcon), typeof(UIDragItem), typeof(Loading) })
+            foreach (var type in new[] { typeof(UIHudStatusBar), typeof(UIDragItem), typeof(Loading) })
             {
                 Add(type, type.Name);
             }
+            Field<Component>(Add<UISpecialOfferIcon>("UISpecialOfferIcon"), "_button").gameObject.SetActive(false);
             foreach (var type in typeof(UIPopup).Assembly.GetTypes().Where(t => !t.IsAbstract && (
                          typeof(AbstractWindowPrefab).IsAssignableFrom(t) || t == typeof(UICraftStudiedInfoPanel) ||
                          t == typeof(UIChestPanelExtendable) || t == typeof(UIChristmasPanel))))
