@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Host;
 using Quests;
@@ -18,6 +19,7 @@ namespace Survival.Tests
         private const float FRAME = 1f / 30;
 
         protected readonly string SavePath = Path.GetTempFileName();
+        protected readonly List<string> Log = new List<string>();
         protected SceneContext Context;
 
         protected GameTest()
@@ -25,6 +27,7 @@ namespace Survival.Tests
             File.Delete(SavePath);
             SaveGameManager.SandboxEnabled = false;
             EventQuestStarter.TutorialDone = false;
+            Application.logMessageReceived += OnLog;
             Launch();
         }
 
@@ -49,6 +52,12 @@ namespace Survival.Tests
             for (var time = 0f; time < seconds; time += FRAME) PlayerLoop.Step(FRAME);
         }
 
-        public void Dispose() => File.Delete(SavePath);
+        private void OnLog(string message, string stackTrace, LogType type) => Log.Add(message);
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            File.Delete(SavePath);
+        }
     }
 }
