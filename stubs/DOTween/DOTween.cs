@@ -64,7 +64,7 @@ namespace DG.Tweening
             {
                 Target = target,
                 Duration = duration,
-                Apply = t => target.localScale = start + (endValue - start) * t
+                Apply = t => target.localScale = t < 1 ? start + (endValue - start) * t : endValue
             });
         }
 
