@@ -102,11 +102,15 @@ namespace Survival.Views.Panels
             _craft.gameObject.SetActive(isFree || !isOnlyOne && ingredients.All(i => container.Count(i.Thing) >= i.Amount));
         }
 
-        public void SetRequiredBuilding(string text) => _state.text = text;
+        public void SetRequiredBuilding(string text)
+        {
+            _state.text = text;
+            _craft.gameObject.SetActive(false);
+        }
 
         public void SetNotEnoughLevel(string text, int cost)
         {
-            _state.text = text;
+            SetRequiredBuilding(text);
             _price.text = cost.ToString();
             _unlock.gameObject.SetActive(true);
         }

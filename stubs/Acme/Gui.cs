@@ -92,8 +92,9 @@ namespace Acme.Gui.Controllers
         internal void Open<T>(Action<T> open)
         {
             var window = _container.Resolve<T>();
-            open(window);
             var manager = (AbstractWindowManager)(object)window;
+            if (_opened.Remove(manager)) manager.Unlisten();
+            open(window);
             manager.Listen();
             manager.Show();
             _opened.Add(manager);
