@@ -13,6 +13,8 @@ namespace Construct.Controllers
 {
     public class Builder
     {
+        private static readonly string[] PlayerStorages = { "backpack", "belt", "equipment" };
+
         private readonly ContainersFactory _containers;
 
         public Builder(ContainersFactory containers)
@@ -33,8 +35,6 @@ namespace Construct.Controllers
             return _containers.Storages.Where(s => !PlayerStorages.Contains(s.Uid))
                 .Any(s => s.Cells.Any(c => c.Thing != null && c.Thing.Uid.Uid == uid));
         }
-
-        private static readonly string[] PlayerStorages = { "backpack", "belt", "equipment" };
     }
 }
 

@@ -54,6 +54,9 @@ namespace Installers
 {
     public class GameInstaller : MonoInstaller
     {
+        private const int BELT_SIZE = 5;
+        private const int EQUIPMENT_SIZE = 4;
+
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
             IncludeFields = true,
@@ -126,9 +129,6 @@ namespace Installers
                 Container.Bind(type).FromComponentInHierarchy().AsSingle();
             }
         }
-
-        private const int BELT_SIZE = 5;
-        private const int EQUIPMENT_SIZE = 4;
 
         private void Single(params Type[] types)
         {
