@@ -137,6 +137,8 @@ namespace Containers.Controllers
 
         private IEnumerable<Cell> Cells => _storages.SelectMany(s => s.Cells);
 
+        private Cell[] CellsOf(ThingType thing) => Cells.Where(c => c.Thing != null && c.Thing.Uid.Uid == thing.Uid).ToArray();
+
         public bool IsEnoughSpace(ThingType thing, int amount)
         {
             var item = _items.Get(thing.Uid);
@@ -158,7 +160,7 @@ namespace Containers.Controllers
 
         public int Count(ThingType thing)
         {
-            return Cells.Where(c => c.Thing != null && c.Thing.Uid.Uid == thing.Uid).Sum(c => c.Quantity);
+            return CellsOf(thing).Sum(c => c.Quantity);
         }
 
         public bool Contains(ThingType thing)
@@ -168,7 +170,7 @@ namespace Containers.Controllers
 
         public void Remove(ThingType thing, int amount)
         {
-            foreach (var cell in Cells.Where(c => c.Thing != null && c.Thing.Uid.Uid == thing.Uid).ToArray())
+            foreach (var cell in CellsOf(thing))
             {
                 var taken = Math.Min(amount, cell.Quantity);
                 cell.Remove(taken);
