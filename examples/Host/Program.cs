@@ -32,3 +32,4 @@ for (var time = 0f; time < seconds; time += FRAME)
     }
 }
 Console.WriteLine(shown ? "The special offer window is open." : "The special offer window did not open.");
+Application.Quit();

@@ -116,6 +116,7 @@ namespace Save
         {
             _dataService = dataService;
             _player = dataService.GetObject<PlayerJson>(PLAYER_SAVE) ?? new PlayerJson();
+            Application.quitting += Save;
         }
 
         public PlayerJson GetPlayer() => _player;

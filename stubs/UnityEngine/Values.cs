@@ -1,4 +1,5 @@
-// Stand-in for Unity's value types and helpers (UnityEngine): Vector3, Color, AnimationCurve, Mathf, Random, Debug.
+// Stand-in for Unity's value types and helpers (UnityEngine): Vector3, Color, AnimationCurve, Mathf, Random, Debug,
+// Application (the log, and Quit, which raises quitting once).
 using System;
 using System.Linq;
 
@@ -120,6 +121,14 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
+        public static event Action quitting;
+
+        public static void Quit()
+        {
+            var handlers = quitting;
+            quitting = null;
+            handlers?.Invoke();
+        }
 
         internal static void Send(object message, LogType type) => logMessageReceived?.Invoke(message?.ToString(), string.Empty, type);
     }

@@ -57,6 +57,7 @@ namespace Survival.Tests
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
+            Application.Quit();
             File.Delete(SavePath);
         }
     }
