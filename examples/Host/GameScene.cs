@@ -25,6 +25,8 @@ namespace Host
     {
         private const int DEFAULT_ARRAY_LENGTH = 2;
 
+        private static readonly string[] DragCells = { "_cells", "_inputCells" };
+
         private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>
         {
             { "_itemImages", 3 }, { "_itemTexts", 3 }, { "_amountTexts", 3 }, { "_cells", 12 }, { "_cellTexts", 12 }
@@ -45,10 +47,14 @@ namespace Host
             Field<Component>(Add<UISpecialOfferIcon>("UISpecialOfferIcon"), "_button").gameObject.SetActive(false);
             foreach (var type in typeof(UIPopup).Assembly.GetTypes().Where(t => !t.IsAbstract && (
                          typeof(AbstractWindowPrefab).IsAssignableFrom(t) || t == typeof(UICraftStudiedInfoPanel) ||
-                         t == typeof(UIChestPanelExtendable) || t == typeof(UIChristmasPanel))))
+                         t == typeof(UIChestPanelExtendable))))
             {
                 Add(type, type.Name).gameObject.SetActive(false);
             }
+            var christmas = Add<UIChristmasPanel>(nameof(UIChristmasPanel));
+            christmas.gameObject.SetActive(false);
+            Nest(christmas, "_giftsWindow", "_take", "_giftTexts", "_videoButtons");
+            Nest(christmas, "_craftWindow", "_collect", "_inputCells", "_inputTexts", "_needTexts");
 
             var bobber = Add<UIFishingBobber>("FishingBobber");
             Field<Image>(bobber, "_uiSprite").rectTransform.rect = new Rect(0, 0, 200, 200);
@@ -56,6 +62,10 @@ namespace Host
             Set(bobber, "_defaultColor", Color.white);
             Set(bobber, "_actionColor", new Color(0, 1, 0));
             Set(bobber, "_curve", new AnimationCurve(new Keyframe(1, 0.8f), new Keyframe(3, 1.5f)));
+            foreach (var hidden in new[] { "_buttonSprite", "_uiSprite", "_image" })
+            {
+                Field<Component>(bobber, hidden).gameObject.SetActive(false);
+            }
 
             var context = new GameObject("SceneContext").AddComponent<SceneContext>();
             var installer = context.gameObject.AddComponent<GameInstaller>();
@@ -84,7 +94,9 @@ namespace Host
                 {
                     var slot = new GameObject($"{field.Name}[{i}]");
                     slot.transform.SetParent(component.transform);
-                    array.SetValue(Child(slot.transform, element, field.Name), i);
+                    var cell = Child(slot.transform, element, field.Name);
+                    if (DragCells.Contains(field.Name)) ((Component)cell).gameObject.AddComponent<UIDragCell>();
+                    array.SetValue(cell, i);
                 }
                 field.SetValue(component, array);
             }
@@ -96,6 +108,18 @@ namespace Host
             var child = new GameObject(name);
             child.transform.SetParent(parent);
             return type == typeof(GameObject) ? child : child.AddComponent(type);
+        }
+
+        private static void Nest(Component view, string window, params string[] fields)
+        {
+            var parent = Field<GameObject>(view, window).transform;
+            foreach (var value in fields.Select(f => FieldInfo(view, f).GetValue(view)))
+            {
+                foreach (var component in value as Component[] ?? new[] { (Component)value })
+                {
+                    component.transform.SetParent(parent);
+                }
+            }
         }
 
         public static T Field<T>(object target, string name) => (T)FieldInfo(target, name).GetValue(target);

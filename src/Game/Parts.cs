@@ -6,6 +6,7 @@ using Containers.Models;
 using Survival.Scales.DataBase;
 using Things.Models;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenject;
 
@@ -74,6 +75,26 @@ namespace Survival.Widgets
 {
     public class UIDragItem : MonoBehaviour
     {
+    }
+
+    public class UIDragCell : MonoBehaviour, IBeginDragHandler, IDropHandler
+    {
+        private Action _onDrag;
+
+        public void Listen(Action onDrag)
+        {
+            _onDrag = onDrag;
+        }
+
+        public void OnBeginDrag(PointerEventData eventData)
+        {
+            _onDrag();
+        }
+
+        public void OnDrop(PointerEventData eventData)
+        {
+            _onDrag();
+        }
     }
 
     public class CellContainer

@@ -158,6 +158,7 @@ namespace Survival.Views.Panels
         [SerializeField] private Text _dublons;
         [SerializeField] private Text[] _inputTexts;
         [SerializeField] private Text[] _giftTexts;
+        [SerializeField] private Text[] _needTexts;
         [SerializeField] private UISimpleButton[] _inputCells;
         [SerializeField] private UISimpleButton[] _videoButtons;
         [SerializeField] private UISimpleButton _collect;
@@ -186,6 +187,7 @@ namespace Survival.Views.Panels
             {
                 var index = i;
                 _inputCells[i].Listen(() => onClick(index, input));
+                _inputCells[i].GetComponent<UIDragCell>().Listen(() => onDrag(index, input));
             }
         }
 
@@ -205,6 +207,10 @@ namespace Survival.Views.Panels
         {
             _craftWindow.SetActive(true);
             _giftsWindow.SetActive(false);
+            for (int i = 0; i < _needTexts.Length && i < recipe.Consume.Length; i++)
+            {
+                _needTexts[i].text = $"{recipe.Consume[i].Thing.Uid} x{recipe.Consume[i].Amount}";
+            }
         }
 
         public void OpenTakeGiftsWindow(Cell[] gifts, int dublons)
@@ -261,6 +267,7 @@ namespace Survival.Views.UIPanels
             {
                 var index = i;
                 _cells[i].Listen(() => onClick(index, _storage));
+                _cells[i].GetComponent<UIDragCell>().Listen(() => onDrag(index, _storage));
             }
             _buy.Listen(onBuy);
             _buyVideo.Listen(onBuyVideo);

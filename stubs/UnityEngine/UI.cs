@@ -1,5 +1,6 @@
-// Stand-in for Unity's UI and scene modules (UnityEngine.UI, UnityEngine.Events, UnityEngine.SceneManagement).
-// A Button's onClick is how the host and the tests tap it.
+// Stand-in for Unity's UI, event and scene modules (UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems,
+// UnityEngine.SceneManagement). A Button's onClick is how the host and the tests tap it; a drag is the
+// IBeginDragHandler of the object it starts on and the IDropHandler of the one it ends on.
 using System;
 using System.Collections.Generic;
 
@@ -16,6 +17,23 @@ namespace UnityEngine.Events
         {
             foreach (var listener in _listeners.ToArray()) listener();
         }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+    }
+
+    public interface IBeginDragHandler
+    {
+        void OnBeginDrag(PointerEventData eventData);
+    }
+
+    public interface IDropHandler
+    {
+        void OnDrop(PointerEventData eventData);
     }
 }
 

@@ -12,6 +12,7 @@ using Survival.Windows;
 using Survival.Windows.Panels;
 using Things.Models;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -62,8 +63,15 @@ namespace Survival.Tests
             Assert.Equal(25, Count(_chest, "Wood"));
             Assert.Equal(5, Count(_chest, "Rope"));
 
-            Tap(Field<Survival.Widgets.UI.Button.UISimpleButton[]>(Panel, "_cells")[0]);
+            var cells = Field<Survival.Widgets.UI.Button.UISimpleButton[]>(Panel, "_cells");
+            Tap(cells[0]);
             Assert.Equal(20, Count(Get<IStorage>("belt"), "Wood"));
+
+            var dragged = _chest.Cells[1].Thing;
+            cells[1].GetComponent<IBeginDragHandler>().OnBeginDrag(new PointerEventData());
+            Drop(cells[0]);
+            Assert.Equal(dragged, _chest.Cells[0].Thing);
+            Assert.Null(_chest.Cells[1].Thing);
         }
 
         [Fact]
@@ -107,6 +115,19 @@ namespace Survival.Tests
             Assert.Equal(grown, _chest.Cells.Length);
             Assert.Equal(left, Get<PlayerManager>().GetPlayerJson().Dublon);
             Assert.False(Get<UIExtendStoragePopup>().gameObject.activeSelf || Get<UIVideoOrDublonsPopup>().gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void DublonExtensionOffersTheNextStep()
+        {
+            Open(6, 50);
+            Tap(Panel, "_buy");
+            Tap(Get<UIExtendStoragePopup>(), "_yes");
+            Assert.Equal("15", Text(Panel, "_price"));
+            Tap(Panel, "_buyVideo");
+            Tap(Get<UIVideoOrDublonsPopup>(), "_no");
+            Assert.Equal(12, _chest.Cells.Length);
+            Assert.Equal(15, Get<PlayerManager>().GetPlayerJson().Dublon);
         }
 
         [Fact]

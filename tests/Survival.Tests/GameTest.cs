@@ -6,6 +6,7 @@ using Quests;
 using Save;
 using Survival.Widgets.UI.Button;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Zenject;
@@ -44,6 +45,8 @@ namespace Survival.Tests
         protected static void Tap(object view, string field) => Tap(Field<UISimpleButton>(view, field));
 
         protected static void Tap(Component button) => button.GetComponent<Button>().onClick.Invoke();
+
+        protected static void Drop(Component cell) => cell.GetComponent<IDropHandler>().OnDrop(new PointerEventData());
 
         protected static bool Shown(object view, string field) => Field<Component>(view, field).gameObject.activeInHierarchy;
 

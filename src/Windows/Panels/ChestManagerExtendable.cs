@@ -194,7 +194,7 @@ namespace Survival.Windows.Panels
 
         private void OnBuy()
         {
-            _dublonSignals.DublonDelayedSubtract.Fire(_nextCost, OnEnoughDublons, Next, "chest_extension");
+            _dublonSignals.DublonDelayedSubtract.Fire(_nextCost, OnEnoughDublons, NextWithRefresh, "chest_extension");
         }
 
         private void OnBuyVideo()
