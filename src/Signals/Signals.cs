@@ -1,4 +1,5 @@
 using System;
+using Acme.Gui.Controllers;
 using Containers.Controllers;
 using Containers.Models;
 using Survival.Models;
@@ -37,6 +38,10 @@ namespace Survival.Signals
 
     public class OnBackFull : Signal
     {
+        public OnBackFull(WindowsController windows)
+        {
+            Listen(windows.CloseAll);
+        }
     }
 
     public class FindConstructionPlace : Signal<string>

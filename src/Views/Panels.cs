@@ -51,7 +51,6 @@ namespace Survival.Views.Panels
         [SerializeField] private UISimpleButton _speedUpVideo;
 
         private Recipe _recipe;
-        private Action _onStudyComplete;
         private Action _refresh;
         private bool _isVideoDisabled;
 
@@ -69,7 +68,6 @@ namespace Survival.Views.Panels
             _study.Listen(onStudy);
             _speedUpGold.Listen(onSpeedUpForGold);
             _speedUpVideo.Listen(onSpeedUpForVideo);
-            _onStudyComplete = onStudyComplete;
             _refresh = refresh;
         }
 
@@ -128,7 +126,6 @@ namespace Survival.Views.Panels
             _speedUp.text = speedUp;
             _speedUpGold.gameObject.SetActive(true);
             _speedUpVideo.gameObject.SetActive(!_isVideoDisabled);
-            if (seconds <= 0) _onStudyComplete();
         }
 
         public void StartDisableTimer()

@@ -108,6 +108,11 @@ namespace Acme.Gui.Controllers
             top.Unlisten();
             top.Hide();
         }
+
+        public void CloseAll()
+        {
+            while (_opened.Count > 0) Back();
+        }
     }
 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Acme.Cloud.DataService.Interfaces;
 using Containers.Controllers;
 using Containers.Models;
@@ -70,7 +71,7 @@ namespace Survival.Tests
             Get<CraftBuilding>().Listen((cell, onSuccess, onCancel) =>
             {
                 Assert.Equal("Canopy", cell.Thing.Uid.Uid);
-                Get<Acme.Gui.Signals.OnBack>().Fire();
+                Assert.False(Get<UICraftingStudied>().gameObject.activeSelf);
                 (placed ? onSuccess : onCancel)();
             });
             Open("Canopy");
@@ -128,8 +129,12 @@ namespace Survival.Tests
             Assert.True(Get<UIAlertPopup>().gameObject.activeSelf);
 
             Select("Sail");
-            Player.RecipeTimers[Player.RecipeUids.IndexOf("Sail")] = DateTime.Now.Ticks;
-            Frames(1.1f);
+            Player.RecipeTimers[Player.RecipeUids.IndexOf("Sail")] = DateTime.Now.Ticks + TimeSpan.TicksPerSecond * 3 / 2;
+            for (int i = 0; i < 3; i++)
+            {
+                Thread.Sleep(700);
+                Frames(1f);
+            }
             Assert.True(Shown(Panel, "_craft"));
         }
 
