@@ -137,7 +137,10 @@ namespace Containers.Controllers
 
         private IEnumerable<Cell> Cells => _storages.SelectMany(s => s.Cells);
 
-        private Cell[] CellsOf(ThingType thing) => Cells.Where(c => c.Thing != null && c.Thing.Uid.Uid == thing.Uid).ToArray();
+        private Cell[] CellsOf(ThingType thing)
+        {
+            return Cells.Where(c => c.Thing != null && c.Thing.Uid.Uid == thing.Uid).ToArray();
+        }
 
         public bool IsEnoughSpace(ThingType thing, int amount)
         {
@@ -155,7 +158,10 @@ namespace Containers.Controllers
                 amount -= put;
                 if (amount == 0) break;
             }
-            foreach (var storage in _storages) storage.Fire();
+            foreach (var storage in _storages)
+            {
+                storage.Fire();
+            }
         }
 
         public int Count(ThingType thing)
@@ -177,7 +183,10 @@ namespace Containers.Controllers
                 amount -= taken;
                 if (amount == 0) break;
             }
-            foreach (var storage in _storages) storage.Fire();
+            foreach (var storage in _storages)
+            {
+                storage.Fire();
+            }
         }
     }
 
@@ -198,12 +207,30 @@ namespace Containers.Controllers
             _containers.RemoveAll(c => storages.Contains(c.Storage));
         }
 
-        public void Filter(Func<Cell, int, CellContainer, bool> filter) => _clickFilters.Add(filter);
-        public void Unfilter(Func<Cell, int, CellContainer, bool> filter) => _clickFilters.Remove(filter);
-        public void PutFilter(Func<Cell, int, CellContainer, bool> filter) => _putFilters.Add(filter);
-        public void PutUnfilter(Func<Cell, int, CellContainer, bool> filter) => _putFilters.Remove(filter);
+        public void Filter(Func<Cell, int, CellContainer, bool> filter)
+        {
+            _clickFilters.Add(filter);
+        }
 
-        public void Refresh() => Fire();
+        public void Unfilter(Func<Cell, int, CellContainer, bool> filter)
+        {
+            _clickFilters.Remove(filter);
+        }
+
+        public void PutFilter(Func<Cell, int, CellContainer, bool> filter)
+        {
+            _putFilters.Add(filter);
+        }
+
+        public void PutUnfilter(Func<Cell, int, CellContainer, bool> filter)
+        {
+            _putFilters.Remove(filter);
+        }
+
+        public void Refresh()
+        {
+            Fire();
+        }
 
         public void OnClick(int index, IStorage storage)
         {

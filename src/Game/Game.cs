@@ -119,7 +119,10 @@ namespace Save
             Application.quitting += Save;
         }
 
-        public PlayerJson GetPlayer() => _player;
+        public PlayerJson GetPlayer()
+        {
+            return _player;
+        }
 
         public void Save()
         {
@@ -137,9 +140,15 @@ namespace Save
             _save = save;
         }
 
-        public PlayerJson GetPlayerJson() => _save.GetPlayer();
+        public PlayerJson GetPlayerJson()
+        {
+            return _save.GetPlayer();
+        }
 
-        public void Save() => _save.Save();
+        public void Save()
+        {
+            _save.Save();
+        }
     }
 }
 
@@ -272,7 +281,10 @@ namespace Observer
         {
             public event Action<T> Update;
 
-            public void Set(T value) => Update?.Invoke(value);
+            public void Set(T value)
+            {
+                Update?.Invoke(value);
+            }
         }
 
         private readonly Dictionary<string, object> _observers = new Dictionary<string, object>();

@@ -23,13 +23,25 @@ namespace Construct.Controllers
             _containers = containers;
         }
 
-        public static bool IsBuildInMainGame(string uid) => GameObject.Find(uid) != null;
+        public static bool IsBuildInMainGame(string uid)
+        {
+            return GameObject.Find(uid) != null;
+        }
 
-        public GameObject Find(string uid) => GameObject.Find(uid);
+        public GameObject Find(string uid)
+        {
+            return GameObject.Find(uid);
+        }
 
-        public bool IsItemAlreadyBuilded(string uid) => IsBuild(uid, 1);
+        public bool IsItemAlreadyBuilded(string uid)
+        {
+            return IsBuild(uid, 1);
+        }
 
-        public bool IsBuild(string uid, int count) => UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == uid) >= count;
+        public bool IsBuild(string uid, int count)
+        {
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == uid) >= count;
+        }
 
         public bool IsItemInChest(string uid)
         {
@@ -59,7 +71,10 @@ namespace Other
 {
     public class Loading : MonoBehaviour
     {
-        public void Stop() => gameObject.SetActive(false);
+        public void Stop()
+        {
+            gameObject.SetActive(false);
+        }
     }
 }
 
@@ -67,7 +82,10 @@ namespace Other.UISupport
 {
     public static class UISupport
     {
-        public static void SetSprite(Image image, Sprite sprite) => image.sprite = sprite;
+        public static void SetSprite(Image image, Sprite sprite)
+        {
+            image.sprite = sprite;
+        }
     }
 }
 
@@ -140,7 +158,10 @@ namespace Survival.Widgets
             transform.localScale = Vector3.one;
         }
 
-        public void Kill() => DG.Tweening.ShortcutExtensions.DOKill(transform);
+        public void Kill()
+        {
+            DG.Tweening.ShortcutExtensions.DOKill(transform);
+        }
     }
 }
 
@@ -172,7 +193,10 @@ namespace Survival.Scales.DataBase
     {
         public float[] Amounts;
 
-        public float GetAmountRegeneration(int index) => Amounts[index];
+        public float GetAmountRegeneration(int index)
+        {
+            return Amounts[index];
+        }
     }
 }
 
@@ -250,7 +274,10 @@ namespace Survival.Drag
 
         public IStorage Inventory { get; }
 
-        public void Refresh() => Inventory.Fire();
+        public void Refresh()
+        {
+            Inventory.Fire();
+        }
     }
 }
 
@@ -260,7 +287,10 @@ namespace Survival.Windows.Components
     {
         private const int SECONDS_PER_DUBLON = 60;
 
-        public static int GetInt(int seconds) => Math.Max(1, (seconds + SECONDS_PER_DUBLON - 1) / SECONDS_PER_DUBLON);
+        public static int GetInt(int seconds)
+        {
+            return Math.Max(1, (seconds + SECONDS_PER_DUBLON - 1) / SECONDS_PER_DUBLON);
+        }
     }
 }
 
@@ -344,6 +374,9 @@ namespace DefaultNamespace.ModernShop.ShopInCraft
 {
     public class ShopInCraftManager
     {
-        public void CreateShop(GameObject shop) => shop?.SetActive(true);
+        public void CreateShop(GameObject shop)
+        {
+            shop?.SetActive(true);
+        }
     }
 }

@@ -132,11 +132,20 @@ namespace Installers
 
         private void Single(params Type[] types)
         {
-            foreach (var type in types) Container.Bind(type).AsSingle();
+            foreach (var type in types)
+            {
+                Container.Bind(type).AsSingle();
+            }
         }
 
-        private static string DataPath(string file) => Path.Combine(AppContext.BaseDirectory, "Data", file);
+        private static string DataPath(string file)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Data", file);
+        }
 
-        private static T Load<T>(string file) => JsonSerializer.Deserialize<T>(File.ReadAllText(DataPath(file)), Options);
+        private static T Load<T>(string file)
+        {
+            return JsonSerializer.Deserialize<T>(File.ReadAllText(DataPath(file)), Options);
+        }
     }
 }

@@ -28,21 +28,33 @@ namespace Survival.Signals
 
     public class Signal : SignalBase<Action>
     {
-        public void Fire() => Invoke(l => l());
+        public void Fire()
+        {
+            Invoke(l => l());
+        }
     }
 
     public class Signal<T> : SignalBase<Action<T>>
     {
-        public void Fire(T value) => Invoke(l => l(value));
+        public void Fire(T value)
+        {
+            Invoke(l => l(value));
+        }
     }
 
     public class Signal<T1, T2> : SignalBase<Action<T1, T2>>
     {
-        public void Fire(T1 first, T2 second) => Invoke(l => l(first, second));
+        public void Fire(T1 first, T2 second)
+        {
+            Invoke(l => l(first, second));
+        }
     }
 
     public class Signal<T1, T2, T3> : SignalBase<Action<T1, T2, T3>>
     {
-        public void Fire(T1 first, T2 second, T3 third) => Invoke(l => l(first, second, third));
+        public void Fire(T1 first, T2 second, T3 third)
+        {
+            Invoke(l => l(first, second, third));
+        }
     }
 }

@@ -19,17 +19,35 @@ namespace Survival.Views.Panels
         [SerializeField] private Text _expirience;
         [SerializeField] private Image _progress;
 
-        public void SetLevel(int level) => _level.text = level.ToString();
-        public void SetProgress(float progress) => _progress.fillAmount = progress;
-        public void ShowExpirience(string text) => _expirience.text = text;
+        public void SetLevel(int level)
+        {
+            _level.text = level.ToString();
+        }
+
+        public void SetProgress(float progress)
+        {
+            _progress.fillAmount = progress;
+        }
+
+        public void ShowExpirience(string text)
+        {
+            _expirience.text = text;
+        }
     }
 
     public class ChristmasTreeView : MonoBehaviour
     {
         [SerializeField] private GameObject[] _toys;
 
-        public void Show(int index) => _toys[index].SetActive(true);
-        public void Hide(int index) => _toys[index].SetActive(false);
+        public void Show(int index)
+        {
+            _toys[index].SetActive(true);
+        }
+
+        public void Hide(int index)
+        {
+            _toys[index].SetActive(false);
+        }
     }
 
     public class UICraftStudiedInfoPanel : AbstractPanel
@@ -73,7 +91,10 @@ namespace Survival.Views.Panels
 
         public override void Unlisten()
         {
-            foreach (var button in Buttons) button.Unlisten();
+            foreach (var button in Buttons)
+            {
+                button.Unlisten();
+            }
         }
 
         private UISimpleButton[] Buttons => new[] { _craft, _unlock, _study, _speedUpGold, _speedUpVideo };
@@ -82,7 +103,10 @@ namespace Survival.Views.Panels
         {
             _recipe = null;
             _name.text = _description.text = _state.text = _price.text = _speedUp.text = string.Empty;
-            foreach (var button in Buttons) button.gameObject.SetActive(false);
+            foreach (var button in Buttons)
+            {
+                button.gameObject.SetActive(false);
+            }
         }
 
         public void SetRecipe(string name, string description, Recipe recipe)
@@ -146,7 +170,10 @@ namespace Survival.Views.Panels
             _hint.gameObject.SetActive(true);
         }
 
-        public void FocusOnButton(bool focus) => _craft.transform.localScale = focus ? Vector3.one * 1.2f : Vector3.one;
+        public void FocusOnButton(bool focus)
+        {
+            _craft.transform.localScale = focus ? Vector3.one * 1.2f : Vector3.one;
+        }
     }
 
     public class UIChristmasPanel : AbstractPanel
@@ -190,14 +217,20 @@ namespace Survival.Views.Panels
 
         public void ContainerUnlisten(IStorage input)
         {
-            foreach (var cell in _inputCells) cell.Unlisten();
+            foreach (var cell in _inputCells)
+            {
+                cell.Unlisten();
+            }
         }
 
         public override void Unlisten()
         {
             _collect.Unlisten();
             _take.Unlisten();
-            foreach (var button in _videoButtons) button.Unlisten();
+            foreach (var button in _videoButtons)
+            {
+                button.Unlisten();
+            }
         }
 
         public void OpenCraftWindow(Recipe recipe)
@@ -215,14 +248,26 @@ namespace Survival.Views.Panels
             _craftWindow.SetActive(false);
             _giftsWindow.SetActive(true);
             _dublons.text = dublons.ToString();
-            foreach (var button in _videoButtons) button.gameObject.SetActive(true);
+            foreach (var button in _videoButtons)
+            {
+                button.gameObject.SetActive(true);
+            }
         }
 
-        public void Deactivate(int index, bool instantly) => _videoButtons[index].gameObject.SetActive(false);
+        public void Deactivate(int index, bool instantly)
+        {
+            _videoButtons[index].gameObject.SetActive(false);
+        }
 
-        public bool IsVideoButtonEnable(int index) => _videoButtons[index].gameObject.activeSelf;
+        public bool IsVideoButtonEnable(int index)
+        {
+            return _videoButtons[index].gameObject.activeSelf;
+        }
 
-        public void SetActiveCollect(bool active) => _collect.gameObject.SetActive(active);
+        public void SetActiveCollect(bool active)
+        {
+            _collect.gameObject.SetActive(active);
+        }
 
         public void Refresh(IStorage storage)
         {
@@ -233,7 +278,10 @@ namespace Survival.Views.Panels
             }
         }
 
-        public static string CellText(Cell cell) => cell.Thing == null ? string.Empty : $"{cell.Thing.Uid.Uid} x{cell.Quantity}";
+        public static string CellText(Cell cell)
+        {
+            return cell.Thing == null ? string.Empty : $"{cell.Thing.Uid.Uid} x{cell.Quantity}";
+        }
     }
 }
 
@@ -254,7 +302,10 @@ namespace Survival.Views.UIPanels
         public void SetInventory(IStorage storage)
         {
             _storage = storage;
-            for (int i = 0; i < _cells.Length; i++) _cells[i].gameObject.SetActive(i < storage.Cells.Length);
+            for (int i = 0; i < _cells.Length; i++)
+            {
+                _cells[i].gameObject.SetActive(i < storage.Cells.Length);
+            }
         }
 
         public void Listen(Action<int, IStorage> onClick, Action<int, IStorage> onDrag, Action onBuy, Action onBuyVideo,
@@ -274,15 +325,24 @@ namespace Survival.Views.UIPanels
 
         public override void Unlisten()
         {
-            foreach (var button in _cells.Concat(new[] { _buy, _buyVideo, _put, _get })) button.Unlisten();
+            foreach (var button in _cells.Concat(new[] { _buy, _buyVideo, _put, _get }))
+            {
+                button.Unlisten();
+            }
         }
 
         public void Refresh()
         {
-            for (int i = 0; i < _storage.Cells.Length; i++) _cellTexts[i].text = Panels.UIChristmasPanel.CellText(_storage.Cells[i]);
+            for (int i = 0; i < _storage.Cells.Length; i++)
+            {
+                _cellTexts[i].text = Panels.UIChristmasPanel.CellText(_storage.Cells[i]);
+            }
         }
 
-        public void Refresh(int cost, IStorage storage) => _price.text = Mathf.Abs(cost).ToString();
+        public void Refresh(int cost, IStorage storage)
+        {
+            _price.text = Mathf.Abs(cost).ToString();
+        }
 
         public void RefreshButtons(bool canGet, bool canPut)
         {

@@ -40,7 +40,10 @@ namespace Survival.Views.UIView
 
         [SerializeField] private Image _icon;
 
-        public void SetGray(bool gray) => _icon.color = gray ? Gray : Color.white;
+        public void SetGray(bool gray)
+        {
+            _icon.color = gray ? Gray : Color.white;
+        }
     }
 
     public class UIVideoOrDublonsPopup : UIPopup
@@ -83,12 +86,18 @@ namespace Survival.Views.UIView
         public void Listen(Action onClose, Action onBackground, Action onExtend, Action onOk, Action onVideo, Action onVideoOrDublons)
         {
             var actions = new[] { onClose, onBackground, onExtend, onOk, onVideo, onVideoOrDublons };
-            for (int i = 0; i < actions.Length; i++) Buttons[i].Listen(actions[i]);
+            for (int i = 0; i < actions.Length; i++)
+            {
+                Buttons[i].Listen(actions[i]);
+            }
         }
 
         public override void Unlisten()
         {
-            foreach (var button in Buttons) button.Unlisten();
+            foreach (var button in Buttons)
+            {
+                button.Unlisten();
+            }
         }
 
         public void InventoryFull(bool full)

@@ -32,9 +32,15 @@ namespace Survival.Windows
             _onBack = onBack;
         }
 
-        public void Open(TData data) => Opened = data;
+        public void Open(TData data)
+        {
+            Opened = data;
+        }
 
-        public override void Unlisten() => View.Unlisten();
+        public override void Unlisten()
+        {
+            View.Unlisten();
+        }
 
         protected void Back(Action then = null)
         {
@@ -62,7 +68,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Back(Opened.OnYes), () => Back(Opened.OnNo));
+        public override void Listen()
+        {
+            View.Listen(() => Back(Opened.OnYes), () => Back(Opened.OnNo));
+        }
 
         public override void Show()
         {
@@ -86,7 +95,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Opened.OnVideo(), () => Opened.OnDublons());
+        public override void Listen()
+        {
+            View.Listen(() => Opened.OnVideo(), () => Opened.OnDublons());
+        }
 
         public override void Show()
         {
@@ -108,7 +120,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Back(Opened.Actions[0]), () => Back());
+        public override void Listen()
+        {
+            View.Listen(() => Back(Opened.Actions[0]), () => Back());
+        }
 
         public override void Show()
         {
@@ -123,7 +138,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Back());
+        public override void Listen()
+        {
+            View.Listen(() => Back());
+        }
 
         public override void Show()
         {
@@ -138,7 +156,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Back());
+        public override void Listen()
+        {
+            View.Listen(() => Back());
+        }
 
         public override void Show()
         {
@@ -153,7 +174,10 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen() => View.Listen(() => Back());
+        public override void Listen()
+        {
+            View.Listen(() => Back());
+        }
 
         public override void Show()
         {
