@@ -37,6 +37,11 @@ namespace Survival.Windows
             Opened = data;
         }
 
+        public override void Listen()
+        {
+            View.Listen(() => Back());
+        }
+
         public override void Unlisten()
         {
             View.Unlisten();
@@ -138,11 +143,6 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen()
-        {
-            View.Listen(() => Back());
-        }
-
         public override void Show()
         {
             Show(Opened, Localization.Get("Popups." + Opened + ".Description"));
@@ -156,11 +156,6 @@ namespace Survival.Windows
         {
         }
 
-        public override void Listen()
-        {
-            View.Listen(() => Back());
-        }
-
         public override void Show()
         {
             Show("PurchaseDone", string.Join(", ", Opened.Reward.Select(r => $"{Localization.Get(r.Product.Uid, "Name")} x{r.Amount}")));
@@ -172,11 +167,6 @@ namespace Survival.Windows
     {
         public SandboxWindowManager(UISandboxWindow view, LocalizationManager localization, OnBack onBack) : base(view, localization, onBack)
         {
-        }
-
-        public override void Listen()
-        {
-            View.Listen(() => Back());
         }
 
         public override void Show()
@@ -212,7 +202,7 @@ namespace Survival.Windows
 
         public override void Listen()
         {
-            View.Listen(() => Back());
+            base.Listen();
             _crafting.Attach(View.transform);
             _crafting.Listen();
             _select.Fire(_items.Recipes.First(r => r.Uid == Opened.Uid));
