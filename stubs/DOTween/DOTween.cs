@@ -20,6 +20,12 @@ namespace DG.Tweening
             return this;
         }
 
+        public Tween SetTarget(object target)
+        {
+            Target = target;
+            return this;
+        }
+
         internal bool Step(float delta)
         {
             Elapsed += delta;

@@ -79,6 +79,17 @@ namespace Survival.Tests
             Assert.InRange(waited, 2.45f, 2.6f);
         }
 
+        [Fact]
+        public void DeactivationEndsTheWaitingRound()
+        {
+            Activate();
+            _bobber.StartAnimate();
+            Frames(3.2f);
+            _bobber.Deactivate();
+            Frames(3f);
+            Assert.Equal(1, Ring.localScale.x);
+        }
+
         [Theory]
         [InlineData(3.1f, true)]
         [InlineData(1f, false)]
