@@ -148,6 +148,18 @@ namespace Containers.Controllers
             return Cells.Sum(c => c.Room(item)) >= amount;
         }
 
+        public bool IsEnoughSpace(Cell[] group)
+        {
+            var empty = Cells.Count(c => c.Thing == null);
+            foreach (var same in group.GroupBy(c => c.Thing.Uid.Uid))
+            {
+                var item = _items.Get(same.Key);
+                var rest = same.Sum(c => c.Quantity) - CellsOf(item.Uid).Sum(c => c.Room(item));
+                empty -= (Math.Max(0, rest) + item.StackSize - 1) / item.StackSize;
+            }
+            return empty >= 0;
+        }
+
         public void Put(ThingType thing, int amount)
         {
             var item = _items.Get(thing.Uid);
@@ -307,7 +319,7 @@ namespace Containers.Controllers
 
         private void OnAddItemGroup(Data data)
         {
-            if (!data.Cells.All(c => _container.IsEnoughSpace(c.Thing.Uid, c.Quantity))) return;
+            if (!_container.IsEnoughSpace(data.Cells)) return;
             foreach (var cell in data.Cells)
             {
                 _container.Put(cell.Thing.Uid, cell.Quantity);

@@ -63,6 +63,22 @@ namespace Survival.Tests
         }
 
         [Theory]
+        [InlineData(1, false)]
+        [InlineData(2, true)]
+        public void AGroupGoesInOnlyWhenAllOfItFits(int free, bool added)
+        {
+            foreach (var cell in Get<IStorage>("belt").Cells.Concat(Get<IStorage>("backpack").Cells).Skip(free))
+            {
+                cell.Set(Get<Items>().Get("Axe"), 1, 0);
+            }
+            var group = new[] { new Cell { Thing = Get<Items>().Get("Wood"), Quantity = 20 }, new Cell { Thing = Get<Items>().Get("Rope"), Quantity = 20 } };
+            var done = false;
+            Get<AddItemGroup>().Fire(new InventoryObserver.Data { Cells = group, OnSpaceEnough = () => done = true });
+            Assert.Equal(added, done);
+            Assert.Equal(added ? 40 : 0, Count("Wood") + Count("Rope"));
+        }
+
+        [Theory]
         [InlineData(true)]
         [InlineData(false)]
         public void BuildingGoesThroughPlacement(bool placed)
