@@ -100,7 +100,6 @@ namespace Survival.Windows
                 DublonsCost = Mathf.Abs(_nextCost),
                 Uid = "NotEnoughSpace"
             };
-            _transitions.Back.Fire();
             _transitions.VideoOrDublons.Fire(data);
         }
 
@@ -142,7 +141,7 @@ namespace Survival.Windows
             }
 
             _onExtend();
-            OnClose();
+            _transitions.Back.Fire();
         }
 
         public void Open(Action[] values)

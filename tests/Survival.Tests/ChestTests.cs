@@ -141,8 +141,9 @@ namespace Survival.Tests
         [InlineData("_close", 10)]
         [InlineData("_video", 15)]
         [InlineData("_extend", 15)]
-        [InlineData("_videoOrDublons", 20)]
-        public void BackpackExtensionPopup(string button, int size)
+        [InlineData("_videoOrDublons", 20, "_no")]
+        [InlineData("_videoOrDublons", 20, "_yes")]
+        public void BackpackExtensionPopup(string button, int size, string choice = null)
         {
             var calls = "";
             var grown = 0;
@@ -150,16 +151,18 @@ namespace Survival.Tests
             if (button == "_videoOrDublons") ((Storage)Backpack).Resize(15);
             Get<InventoryNext>().Listen(() => grown++);
             Get<PlayerManager>().GetPlayerJson().Dublon = 100;
+            Get<ExpirienceManager.Transitions>().Sandbox.Fire();
             Get<ChestManagerExtendable.Transitions>().NotEnoughSpace2.Fire(new Action[] { () => calls += "extend ", () => calls += "close " });
 
             Tap(Popup, button);
             if (button == "_video") Tap(Get<UIYesNoPopup>(), "_yes");
-            if (button == "_videoOrDublons") Tap(Get<UIVideoOrDublonsPopup>(), "_no");
+            if (choice != null) Tap(Get<UIVideoOrDublonsPopup>(), choice);
             Assert.Equal(size, Backpack.Cells.Length);
-            Assert.Equal(size == 10 ? "close " : "extend close ", calls);
+            Assert.Equal(size == 10 ? "close " : "extend ", calls);
             Assert.Equal(button == "_extend" ? 1 : 0, grown);
-            Assert.Equal(button == "_extend" ? 70 : button == "_videoOrDublons" ? 60 : 100, Get<PlayerManager>().GetPlayerJson().Dublon);
+            Assert.Equal(button == "_extend" ? 70 : choice == "_no" ? 60 : 100, Get<PlayerManager>().GetPlayerJson().Dublon);
             Assert.False(Popup.gameObject.activeSelf || Get<UIVideoOrDublonsPopup>().gameObject.activeSelf);
+            Assert.True(Get<UISandboxWindow>().gameObject.activeSelf);
         }
 
         [Fact]
