@@ -30,7 +30,7 @@ namespace Things.Models
         public ThingClass Kind;
         public int StackSize = 1;
         public bool Single;
-        public Sprite Icon = new Sprite();
+        public Sprite Icon;
     }
 
     [Serializable]

@@ -200,6 +200,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
+        private Sprite()
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
