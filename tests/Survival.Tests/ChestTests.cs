@@ -152,7 +152,7 @@ namespace Survival.Tests
             Get<InventoryNext>().Listen(() => grown++);
             Get<PlayerManager>().GetPlayerJson().Dublon = 100;
             Get<ExpirienceManager.Transitions>().Sandbox.Fire();
-            Get<ChestManagerExtendable.Transitions>().NotEnoughSpace2.Fire(new Action[] { () => calls += "extend ", () => calls += "close " });
+            Get<ChestManagerExtendable.Transitions>().NotEnoughSpace.Fire(new Action[] { () => calls += "extend ", () => calls += "close " });
 
             Tap(Popup, button);
             if (button == "_video") Tap(Get<UIYesNoPopup>(), "_yes");
@@ -169,7 +169,7 @@ namespace Survival.Tests
         public void LargestBackpackShowsTheFullText()
         {
             ((Storage)Backpack).Resize(20);
-            Get<ChestManagerExtendable.Transitions>().NotEnoughSpace2.Fire(new Action[] { () => { } });
+            Get<ChestManagerExtendable.Transitions>().NotEnoughSpace.Fire(new Action[] { () => { } });
             Assert.Equal("Your backpack is at its largest.", Text(Popup, "_description"));
             Assert.True(Shown(Popup, "_ok"));
             Assert.False(Shown(Popup, "_extend") || Shown(Popup, "_videoOrDublons"));

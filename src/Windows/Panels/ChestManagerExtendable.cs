@@ -103,7 +103,7 @@ namespace Survival.Windows.Panels
             var success = TransferBetweenStorages(_stationManager.Current.StorageInput, _inventoryManager.Inventory);
             if (!success)
             {
-                _transitions.NotEnoughSpace2.Fire(new Action[] { OnGet });
+                _transitions.NotEnoughSpace.Fire(new Action[] { OnGet });
             }
         }
 
@@ -240,7 +240,7 @@ namespace Survival.Windows.Panels
                 Storage = _storage,
                 Type = "Chest"
             };
-            _transitions.NotEnoughSpace.Fire(data);
+            _transitions.ExtendStorage.Fire(data);
         }
 
         private void Next()
@@ -298,16 +298,16 @@ namespace Survival.Windows.Panels
         {
             public Transitions(WindowsController window, OnBack back)
             {
-                NotEnoughSpace = window.Window<ExtendStoragePopupManager, ExtendStoragePopupManager.Data>();
+                ExtendStorage = window.Window<ExtendStoragePopupManager, ExtendStoragePopupManager.Data>();
                 YesNoPopup = window.Window<YesNoPopupManager, YesNoPopupManager.Data>();
-                NotEnoughSpace2 = window.Window<NotEnoughSpacePopupManager, Action[]>();
+                NotEnoughSpace = window.Window<NotEnoughSpacePopupManager, Action[]>();
                 VideoOrDublons = window.Window<VideoOrDublonsPopupManager, VideoOrDublonsPopupManager.Data>();
                 Back = back;
             }
 
-            public readonly OpenSignal<ExtendStoragePopupManager, ExtendStoragePopupManager.Data> NotEnoughSpace;
+            public readonly OpenSignal<ExtendStoragePopupManager, ExtendStoragePopupManager.Data> ExtendStorage;
             public readonly OpenSignal<YesNoPopupManager, YesNoPopupManager.Data> YesNoPopup;
-            public readonly OpenSignal<NotEnoughSpacePopupManager, Action[]> NotEnoughSpace2;
+            public readonly OpenSignal<NotEnoughSpacePopupManager, Action[]> NotEnoughSpace;
             public readonly OpenSignal<VideoOrDublonsPopupManager, VideoOrDublonsPopupManager.Data> VideoOrDublons;
             public readonly OnBack Back;
         }
