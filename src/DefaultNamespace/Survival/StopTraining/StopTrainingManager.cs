@@ -29,7 +29,7 @@ namespace DefaultNamespace.Survival.StopTraining
         private readonly string[] START_QUESTS = {"Quest18", "Quest30", "Quest39" };
         
         private bool _isStop;
-        private string _isStartQuest;
+        private string _startQuest;
         
         public StopTrainingManager(IDataService dataService, Transitions transitions, QuestSignals questSignals)
         {
@@ -45,8 +45,8 @@ namespace DefaultNamespace.Survival.StopTraining
         {
             if (_isStop) return;
             if(quest == null) return;
-            _isStartQuest = START_QUESTS.FirstOrDefault(x => x == quest.Uid);
-            if (_isStartQuest == null)
+            _startQuest = START_QUESTS.FirstOrDefault(x => x == quest.Uid);
+            if (_startQuest == null)
             {
                 return;
             }
@@ -70,7 +70,7 @@ namespace DefaultNamespace.Survival.StopTraining
         {
             _isStop = true;
             Save();
-            _questSignals.QuestStepStart.Fire(_isStartQuest, 0);
+            _questSignals.QuestStepStart.Fire(_startQuest, 0);
         }
         
         private void OnYes()
