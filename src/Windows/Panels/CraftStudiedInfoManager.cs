@@ -90,7 +90,7 @@ namespace Survival.Windows.Panels
         private readonly StatisticsInc _statisticsInc;
         private readonly Items _items;
         private readonly RecipeStudyInProgress _studyInProgress;
-        private readonly global::Survival.Signals.CraftBuilding _craftBuilding;
+        private readonly CraftBuilding _craftBuilding;
         private readonly OnBackFull _onBackFull;
         private readonly FindConstructionPlace _findConstructionPlace;
         private readonly ReplaceSignals _replaceSignals;
@@ -115,7 +115,7 @@ namespace Survival.Windows.Panels
             LocalizationManager localization, AddItemGroup addItems, Transitions transitions, Builder builder,
             HudBeltManager beltManager, PlayerManager playerManager, DublonSignals signals, AdvertiseShow advertise,
             StatisticsInc statisticsInc, Items items, RecipeStudyInProgress studyInProgress, StackContainer container,
-            global::Survival.Signals.CraftBuilding craftBuilding, OnBackFull onBackFull,
+            CraftBuilding craftBuilding, OnBackFull onBackFull,
             FindConstructionPlace findConstructionPlace, ReplaceSignals replaceSignals,
             ItemsPurchase.Signals.TryRemoveItems removeItems, AnalyticsRaft analyticsRaft,
             AddExpirience addExpirience, MapPanelManager mapWindowManager, HealthRegenerationSettings healthRegenerationSettings,
@@ -207,8 +207,8 @@ namespace Survival.Windows.Panels
 
         private void SetStudyInProgress()
         {
-            var receipt = _player.RecipeTimers[_recipeIndexInProgress];
-            var time = new TimeSpan(receipt - DateTime.Now.Ticks);
+            var timer = _player.RecipeTimers[_recipeIndexInProgress];
+            var time = new TimeSpan(timer - DateTime.Now.Ticks);
 
             if (time.TotalSeconds <= 0)
             {
@@ -346,8 +346,8 @@ namespace Survival.Windows.Panels
 
         private void OnSpeedUpForGold()
         {
-            var receipt = _player.RecipeTimers[_recipeIndex];
-            var time = new TimeSpan(receipt - DateTime.Now.Ticks);
+            var timer = _player.RecipeTimers[_recipeIndex];
+            var time = new TimeSpan(timer - DateTime.Now.Ticks);
 
             SendRecipeCraftAnalytics();
             _signals.DublonSubtract.Fire(Cost.GetInt((int) time.TotalSeconds), UnlockRecipe, null, "recipe_study_speedup");
@@ -446,7 +446,7 @@ namespace Survival.Windows.Panels
 
         private void CheckStatusStorage(string uid)
         {
-            var changesData = new ChangesData(Scales.DataBase.EffectType.maxLimit, 20, 0, string.Empty); 
+            var changesData = new ChangesData(EffectType.maxLimit, 20, 0, string.Empty); 
             
             if (uid.Equals("FoodStorage"))
             {
@@ -540,15 +540,13 @@ namespace Survival.Windows.Panels
             if (_recipeIndex == -1) return null;
             if (_player == null || _player.RecipeTimers == null || _player.RecipeTimers.Count < 1) return null;
 
-            var receipt = _player.RecipeTimers[_recipeIndex];
-            var time = new TimeSpan(receipt - DateTime.Now.Ticks);
+            var timer = _player.RecipeTimers[_recipeIndex];
+            var time = new TimeSpan(timer - DateTime.Now.Ticks);
             var seconds = (int) time.TotalSeconds;
 
             if (seconds <= 0) return null;
 
-            StudyTimers timer = new StudyTimers(_player.RecipeUids[_recipeIndex], seconds);
-
-            return timer;
+            return new StudyTimers(_player.RecipeUids[_recipeIndex], seconds);
         }
 
         private void Refresh()
@@ -613,9 +611,9 @@ namespace Survival.Windows.Panels
 
             if (_isStudyInProgress && _isPopup)
             {
-                var receiptUid = _player.RecipeUids[_recipeIndexInProgress];
-                var recipeTimer = _items.Recipes.First(r => r.Uid == receiptUid);
-                SetRecipe(recipeTimer);
+                var recipeUid = _player.RecipeUids[_recipeIndexInProgress];
+                var recipe = _items.Recipes.First(r => r.Uid == recipeUid);
+                SetRecipe(recipe);
                 return;
             }
 
