@@ -41,8 +41,8 @@ namespace Survival.SpecialOfferModul
 
             public Date()
             {
-                Day = System.DateTime.Now.Day;
-                Month = System.DateTime.Now.Month;
+                Day = DateTime.Now.Day;
+                Month = DateTime.Now.Month;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Survival.SpecialOfferModul
         private readonly SpecialOfferIconManager _specialOfferIconManager;
         private readonly AnalyticsRaft _analyticsRaft;
         private readonly QuestStepStart _questStart;
-        private readonly Construct.Replace.Signals.ReplaceSignals _replaceSignals;
+        private readonly ReplaceSignals _replaceSignals;
         private readonly StatisticsManager _statistics;
         private int _specialOfferTimer;
         private DailyShow _dailyShow = new DailyShow();

@@ -38,7 +38,7 @@ namespace Survival.Windows.Panels
         private readonly AnalyticsRaft _analyticsRaft;
         private readonly SpecialOfferStarter _specialOfferStarter;
         private readonly Other.Loading _loading;
-        private readonly InteractableInterface.Signals.UpdateInterfaceTree _updateInterface;
+        private readonly UpdateInterfaceTree _updateInterface;
         private readonly SpecialOfferIconManager _specialOfferIconManager;
 
         public SpecialOfferManager(UISpecialOffer view, OnBack onBack, IAPsDataBase iaPsDataBase, Items items, MarketProxy marketController, Transitions transitions, AdvertiseShow advertise, DublonSignals dublonSignals,
