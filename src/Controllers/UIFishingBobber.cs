@@ -59,7 +59,7 @@ namespace Survival.Controllers
 
         public void Activate()
         {
-            _defaultScale = new Vector3(1,1,1);
+            _defaultScale = Vector3.one;
             _deltaSize = _uiSprite.rectTransform.rect.height / _buttonSprite.rectTransform.rect.height;
             _endScale = _defaultScale / _deltaSize;
             SetPosition(_fishingDrawer.transform.position);
@@ -138,7 +138,7 @@ namespace Survival.Controllers
             _uiSprite.DOKill();
             Touch.DOKill();
 
-            Touch.transform.localScale = _endScale * 2;
+            Touch.localScale = _endScale * 2;
 
             _action = true;
 
