@@ -169,8 +169,7 @@ namespace Survival.Windows
                 description = _localization.Get("Popups.NotEnoughSpaceEx.Description");
                 int currentSize = _inventory.Cells.Length;
                 _settings.Next("Backpack", _inventory.Cells.Length, out _nextSize, out _nextCost);
-                int num = _nextSize - currentSize;
-                description = string.Format(description, num);
+                description = string.Format(description, _nextSize - currentSize);
             }
         }
 

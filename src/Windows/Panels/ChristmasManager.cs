@@ -155,8 +155,7 @@ namespace Survival.Windows.Panels
 
         public ChristmasTreeView FindTree()
         {
-            var tree = _builder.Find(_instance.Uid.Remove(0, 1)).GetComponent<ChristmasTreeView>();
-            return tree;
+            return _builder.Find(_instance.Uid.Remove(0, 1)).GetComponent<ChristmasTreeView>();
         }
 
         private bool PutFilter(Cell cell, int index, CellContainer storage)
@@ -184,7 +183,7 @@ namespace Survival.Windows.Panels
                     }
                     else { return true; }
                 }
-            };
+            }
             return true;
         }
 
@@ -209,7 +208,7 @@ namespace Survival.Windows.Panels
                     }
                     else { return true; }
                 }
-            };
+            }
             return true;
         }
 
