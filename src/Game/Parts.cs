@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Containers.Controllers;
 using Containers.Models;
+using DG.Tweening;
 using Survival.Scales.DataBase;
 using Things.Models;
 using UnityEngine;
@@ -144,7 +145,7 @@ namespace Survival.Widgets
         private void ScaleTo(Vector3 scale, float duration, bool up)
         {
             _busy = true;
-            DG.Tweening.ShortcutExtensions.DOScale(transform, scale, duration).OnComplete(() =>
+            transform.DOScale(scale, duration).OnComplete(() =>
             {
                 _busy = false;
                 _up = up;
@@ -160,7 +161,7 @@ namespace Survival.Widgets
 
         public void Kill()
         {
-            DG.Tweening.ShortcutExtensions.DOKill(transform);
+            transform.DOKill();
         }
     }
 }
